@@ -25,6 +25,6 @@ namespace SolmeTix.Chat
         /// </summary>
         IEnumerable<IChatMessageItemVM> ToChatItems(object message, CancellationToken token);
 
-        DateTime GetCurrentTime();
+        DateTime? GetCurrentTime();
     }
 }
