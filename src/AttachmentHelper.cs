@@ -102,7 +102,7 @@ public static class AttachmentHelper
             else
             {
                 // Bytes are formatted with a custom numeric format, with no division.
-                return i.ToString(sign + "0 B"); // Byte
+                return i.ToString("0 B"); // Byte
             }
 
             readable /= 1024;
