@@ -41,19 +41,22 @@ namespace SolmeTix
         }
 
         /// <summary>
-        /// Waits until nothing is queued and no task continuation is pending.
+        /// Waits until nothing is queued here or on the thread pool and no task continuation is
+        /// pending.
         /// </summary>
         public static void WaitIdle()
         {
             do
             {
-                while (Volatile.Read(ref _pendingWork) > 0)
+                while (IsBusy)
                     Thread.Sleep(5);
-                // Work that a background task starts after a short delay counts too.
-                Thread.Sleep(50);
+                // A pool thread that has just taken a task may not have chained its continuations yet.
+                Thread.Sleep(20);
             }
-            while (Volatile.Read(ref _pendingWork) > 0);
+            while (IsBusy);
         }
+
+        private static bool IsBusy => Volatile.Read(ref _pendingWork) > 0 || ThreadPool.PendingWorkItemCount > 0;
 
         internal static void BeginWork() => Interlocked.Increment(ref _pendingWork);
 
