@@ -140,9 +140,10 @@ namespace SolmeTix
 
         public void Bind(IPageVM page)
         {
-            var controllers = _factories.Select(create => create()).Where(controller => controller.Fits(page)).ToList();
-            var first = controllers.Where(controller => controller.GetType().IsDefined(typeof(RunsBeforeAllAttribute), true));
-            foreach (var controller in first.Concat(controllers.Except(first)).ToList())
+            // OrderBy is stable, so each group keeps the registration order.
+            var controllers = _factories.Select(create => create()).Where(controller => controller.Fits(page))
+                .OrderBy(controller => !controller.GetType().IsDefined(typeof(RunsBeforeAllAttribute), true)).ToList();
+            foreach (var controller in controllers)
             {
                 if (controller.TryBind(page))
                     _bound.Add(controller);
