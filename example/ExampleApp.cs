@@ -64,6 +64,7 @@ namespace SolmeTix.Chat.Example
 
         public ExampleItem(Message message)
         {
+            Message = message;
             _isFile = message.FileName != null;
             Text = message.Text;
             if (_isFile)
@@ -75,6 +76,7 @@ namespace SolmeTix.Chat.Example
             ErrorRetryCommand.Hide();
         }
 
+        public Message Message { get; }
         public string Text { get; }
         public IndicatorFrame LoadingIndicator { get; } = new IndicatorFrame();
         public IndicatorFrame SendedIndicator { get; } = new IndicatorFrame();
@@ -98,8 +100,13 @@ namespace SolmeTix.Chat.Example
         protected override Task<Message[]> LoadMessages(CancellationToken token, int skip, int count, IChatMessageItemVM currentFirstItem, IChatMessageItemVM currentLastItem, DateTime? lastNewMessagesCheckTime)
             => _server.Call(token, messages => messages.Reverse().Skip(skip).Take(count).ToArray());
 
+        // The check time is when the last check started, and a registered message leaves it, so
+        // messages the page already shows are left out here.
         protected override Task<Message[]> LoadNewMessages(CancellationToken token, int count, IChatMessageItemVM currentFirstItem, IChatMessageItemVM currentLastItem, DateTime lastNewMessagesCheckTime)
-            => _server.Call(token, messages => messages.Where(m => m.Time > lastNewMessagesCheckTime && !m.SentByPage).Reverse().ToArray());
+        {
+            var shown = Frame.Chat.DataSource.Select(item => ((ExampleItem)item).Message).ToHashSet();
+            return _server.Call(token, messages => messages.Where(m => m.Time > lastNewMessagesCheckTime && !m.SentByPage && !shown.Contains(m)).Reverse().ToArray());
+        }
 
         protected override IEnumerable<IChatMessageItemVM> ToChatItems(Message message, CancellationToken token) => new[] { new ExampleItem(message) };
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using SolmeTix.SystemExtensions;
 
 namespace SolmeTix.Chat
@@ -17,6 +18,11 @@ namespace SolmeTix.Chat
         /// thread or on reload.
         /// </summary>
         private volatile bool _pageLoadingStarted;
+        /// <summary>
+        /// Token of the running new-message request, which guards against overlapping requests
+        /// until it finishes on the UI thread or is cancelled.
+        /// </summary>
+        private CancellationToken? _newMessagesLoadingToken;
         /// <summary>
         /// Null until the first page arrives, so a new-message request before that falls back to
         /// loading a page.
@@ -105,15 +111,16 @@ namespace SolmeTix.Chat
             // Used as the offset; messages still being sent are excluded so they do not shift
             // paging.
             var loadedCount = GetLoadedMessagesCount();
+            var requestTime = Part.GetCurrentTime();
 
             Part.LoadMessages(Token, loadedCount, PageSize, GetFirstSendedItemVM(), GetLastSendedItemVM(), _lastNewMessagesCheckedTime)
                 .OnFault(Part.OnNextPageLoadingFault)
                 .OnCompletedOnUI(messages =>
                 {
                     // Only the first page sets the check time, so later new-message requests fetch
-                    // what arrived after that.
+                    // what arrived after that request started.
                     if (loadedCount == 0)
-                        _lastNewMessagesCheckedTime = Part.GetCurrentTime();
+                        _lastNewMessagesCheckedTime = requestTime;
 
                     AppendNextPageItems(loadedCount == 0, messages);
                 })
@@ -136,19 +143,30 @@ namespace SolmeTix.Chat
                 return;
             }
 
+            // Skips while an earlier request still runs, so its results are not inserted twice.
+            if (_newMessagesLoadingToken?.IsCancellationRequested == false)
+                return;
+            var token = Token;
+            _newMessagesLoadingToken = token;
+
             if (showIndicator)
                 Frame.NewMessagesLoadingIndicator?.ShowIndicator();
 
-            // No overlap guard here; concurrent calls can each insert the same results.
-            Part.LoadNewMessages(Token, PageSize, GetFirstSendedItemVM(), GetLastSendedItemVM(), _lastNewMessagesCheckedTime.Value)
+            var requestTime = Part.GetCurrentTime();
+            Part.LoadNewMessages(token, PageSize, GetFirstSendedItemVM(), GetLastSendedItemVM(), _lastNewMessagesCheckedTime.Value)
                 .OnFault(Part.OnNewMessagesLoadingFault)
-                .OnCompletedOnUI(AppendNewItems)
+                .OnCompletedOnUI(messages =>
+                {
+                    // Moved only on success, and to when the request started, so messages in a
+                    // failed window or arriving meanwhile are requested again.
+                    _lastNewMessagesCheckedTime = requestTime;
+                    AppendNewItems(messages);
+                })
                 .OnCompleted(Part.OnNewMessagesLoadingCompleted)
                 .OnContinueOnUI(() =>
                 {
-                    // Updated even on fault, so messages in a failed window are not requested
-                    // again.
-                    _lastNewMessagesCheckedTime = Part.GetCurrentTime();
+                    if (_newMessagesLoadingToken == token)
+                        _newMessagesLoadingToken = null;
                     Frame.NewMessagesLoadingIndicator?.HideIndicator();
                     Frame.LoadingIndicator?.HideIndicator();
                 });
@@ -243,8 +261,6 @@ namespace SolmeTix.Chat
 
         void IChatManager.RegisterNewMessage(object message)
         {
-            // Set before insertion so the next new-message check starts after this message.
-            _lastNewMessagesCheckedTime = Part.GetCurrentTime();
             Part.OnNewMessageRegistered(message);
             RunOnUIThread(() =>
             {

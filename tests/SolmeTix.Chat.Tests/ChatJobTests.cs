@@ -33,11 +33,14 @@ namespace SolmeTix.Chat.Tests
             var page = Bind(adapter);
             Assert.True(page.LoadingIndicator.IsShown);
 
+            adapter.Now = new DateTime(2026, 2, 2);
             gate.SetResult();
             UIThread.WaitIdle();
             Assert.Equal(new[] { "m0", "m1", "m2" }, page.Texts);
             Assert.Equal("text", page.Chat.GetItemStyleType(page.Items[0]));
             Assert.False(page.LoadingIndicator.IsShown);
+            Run(() => page.Manager.LoadNewMessages());
+            Assert.Equal(new DateTime(2026, 1, 1), adapter.LastCheck);
         }
 
         [Fact]
@@ -84,9 +87,21 @@ namespace SolmeTix.Chat.Tests
             Run(() => page.Manager.LoadNewMessages());
             Assert.Equal(new[] { "load 0 3" }, adapter.Events);
 
-            Run(() => page.Manager.LoadNewMessages());
+            // A second request while one runs is skipped; the next check starts from when the
+            // finished one started.
+            var gate = new TaskCompletionSource();
+            adapter.Gate = gate.Task;
+            adapter.Now = new DateTime(2026, 1, 5);
+            Ui(() => page.Manager.LoadNewMessages());
+            Ui(() => page.Manager.LoadNewMessages());
+            adapter.Now = new DateTime(2026, 2, 2);
+            gate.SetResult();
+            UIThread.WaitIdle();
             Assert.Equal(new[] { "n0", "n1", "m0", "m1", "m2" }, page.Texts);
             Assert.False(page.NewMessagesLoadingIndicator.IsShown);
+            adapter.NewMessages = new string[0];
+            Run(() => page.Manager.LoadNewMessages());
+            Assert.Equal(new DateTime(2026, 1, 5), adapter.LastCheck);
         }
 
         [Theory]
@@ -102,7 +117,7 @@ namespace SolmeTix.Chat.Tests
         }
 
         [Fact]
-        public void RegisteredMessageIsPrependedAndMovesTheNextCheck()
+        public void RegisteredMessageIsPrependedAndLeavesTheNextCheck()
         {
             var adapter = new Adapter();
             var page = Bind(adapter);
@@ -111,7 +126,7 @@ namespace SolmeTix.Chat.Tests
             Run(() => page.Manager.LoadNewMessages());
 
             Assert.Equal("pushed", page.Texts[0]);
-            Assert.Equal(adapter.Now, adapter.LastCheck);
+            Assert.Equal(new DateTime(2026, 1, 1), adapter.LastCheck);
         }
 
         [Fact]
@@ -250,6 +265,7 @@ namespace SolmeTix.Chat.Tests
             adapter.Fail = false;
             Run(() => page.Manager.LoadNextPage());
             adapter.Fail = true;
+            adapter.Now = new DateTime(2026, 3, 3);
             Run(() => page.Manager.LoadNewMessages());
             Assert.Equal("new fault", adapter.Events.Last());
             Assert.False(page.NewMessagesLoadingIndicator.IsShown);
@@ -257,6 +273,7 @@ namespace SolmeTix.Chat.Tests
             adapter.NewMessages = new[] { "n" };
             Run(() => page.Manager.LoadNewMessages());
             Assert.Equal("n", page.Texts[0]);
+            Assert.Equal(new DateTime(2026, 1, 1), adapter.LastCheck);
         }
 
         [Fact]
