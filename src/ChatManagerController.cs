@@ -210,10 +210,10 @@ namespace SolmeTix.Chat
             }
             if (hasAnyNewItems)
             {
-                // The first page replaces the collection; later pages append after the existing
-                // items.
+                // The first page replaces the collection, keeping the items still being sent at
+                // the start; later pages append after the existing items.
                 if(initialLoad)
-                    Frame.Chat.DataSource = newMessages.SelectMany(x => Part.ToChatItems(x, Token)).ToObservableCollection();
+                    Frame.Chat.DataSource = Frame.Chat.DataSource.Where(x => SendingMessages.Values.Any(y => y.ItemVMs.Contains(x))).Concat(newMessages.SelectMany(x => Part.ToChatItems(x, Token))).ToObservableCollection();
                 else
                     Frame.Chat.DataSource.AddRange(newMessages.SelectMany(x => Part.ToChatItems(x, Token)));
             }

@@ -42,9 +42,9 @@ namespace SolmeTix.Chat
         }
 
         /// <summary>
-        /// Equality is by content; the cast throws for objects of another type and a null argument.
+        /// Equality is by content; null and objects of another type are unequal.
         /// </summary>
-        public override bool Equals(object obj) => this == null ? base.Equals(obj) : ((ContentHolder) obj).Content.Equals(Content);
+        public override bool Equals(object obj) => obj is ContentHolder holder && holder.Content.Equals(Content);
 
         /// <summary>
         /// Hash comes from the content, consistent with content-based equality.
