@@ -140,7 +140,7 @@ namespace SolmeTix.Chat.Tests
             adapter.History = new[] { "a", "b", "c", "d" }.ToList();
             adapter.Gate = Task.CompletedTask;
             Ui(() => page.Manager.Reload());
-            Assert.True(SpinWait.SpinUntil(() => page.Texts.Length == 3, 5000));
+            Assert.True(SpinWait.SpinUntil(() => page.Texts.SequenceEqual(new[] { "a", "b", "c" }), 5000));
 
             gate.SetResult();
             UIThread.WaitIdle();
