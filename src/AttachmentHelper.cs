@@ -72,32 +72,32 @@ public static class AttachmentHelper
                 suffix = "EB";
                 // Shifting by ten bits fewer than the unit leaves one division by 1024 below,
                 // keeping a fractional part for rounding.
-                readable = (double)(i >> 50);
+                readable = i >> 50;
             }
             else if (i >= 0x4000000000000) // Petabyte
             {
                 suffix = "PB";
-                readable = (double)(i >> 40);
+                readable = i >> 40;
             }
             else if (i >= 0x10000000000) // Terabyte
             {
                 suffix = "TB";
-                readable = (double)(i >> 30);
+                readable = i >> 30;
             }
             else if (i >= 0x40000000) // Gigabyte
             {
                 suffix = "GB";
-                readable = (double)(i >> 20);
+                readable = i >> 20;
             }
             else if (i >= 0x100000) // Megabyte
             {
                 suffix = "MB";
-                readable = (double)(i >> 10);
+                readable = i >> 10;
             }
             else if (i >= 0x400) // Kilobyte
             {
                 suffix = "KB";
-                readable = (double)i;
+                readable = i;
             }
             else
             {
